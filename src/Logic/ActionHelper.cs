@@ -94,7 +94,7 @@ namespace AdvancedCustomAction.Logic
                     session.Log("'{0}', pValue: {1}", configKeyProperties.ParamName, newValue == null);
 
                     // if the value is not null, save it to installer property and silent installer property
-                    var value = ((string) null);
+                    string value = null;
                     if (newValue != null)
                     {
                         // the value of property is a string because type object can have Guid as value which could be empty
@@ -479,7 +479,7 @@ namespace AdvancedCustomAction.Logic
                         session.Log("bool value equals true? '{0}'", value.Equals(Constants.PARAM_BOOLEAN_TRUE_VALUE));
                         // Only "1" yields "true"; "0" and unrecognised values return null, so the
                         // old config value is used instead.
-                        readValue = string.IsNullOrEmpty(value) || value.Equals(Constants.INSTALLER_EMPTY_VALUE) ? null : (value.Equals(Constants.PARAM_BOOLEAN_FALSE_VALUE) ? (object)null : (value.Equals(Constants.PARAM_BOOLEAN_TRUE_VALUE) ? Constants.BOOLEAN_TRUE_VALUE : (object)null));
+                        readValue = string.IsNullOrEmpty(value) || value.Equals(Constants.INSTALLER_EMPTY_VALUE) ? null : (value.Equals(Constants.PARAM_BOOLEAN_FALSE_VALUE) ? null : (value.Equals(Constants.PARAM_BOOLEAN_TRUE_VALUE) ? Constants.BOOLEAN_TRUE_VALUE : null));
                         break;
                 }
 
