@@ -402,7 +402,7 @@ namespace AdvancedCustomAction.Logic
         private static bool TryGetExistingConfigFile(Session session, IDictionary<string, string> keyToValueDictionary, out string existingConfig)
         {
             // check if config file exists
-            var appDir = string.Empty;
+            string appDir;
             if (!TryGetValueToKey(session, keyToValueDictionary, Constants.PROPERTY_APP_DIR, out appDir))
             {
                 existingConfig = string.Empty;
